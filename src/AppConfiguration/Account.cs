@@ -63,10 +63,6 @@ namespace LanroVo.AppConfiguration
 			get { return _password; }
 		}
 
-		#endregion
-
-		#region Public Properties
-
 		public string[] AutoFollowKeywords
 		{
 			// Each call returns a new array, so callers cannot change the stored keyword list.
